@@ -94,7 +94,7 @@ namespace valmetra.Maps.GeoCoding
         {
             var diff = DateTime.Now - _lastQueryTime;
             var milliseconds = Convert.ToInt64(Math.Round(diff.TotalMilliseconds, 0));
-            if (milliseconds > 0 && milliseconds < MIN_WAIT_SECONDS)
+            if (milliseconds >= 0 && milliseconds < MIN_WAIT_SECONDS)
                 Thread.Sleep(MIN_WAIT_SECONDS - Convert.ToInt32(milliseconds));
         }
     }
