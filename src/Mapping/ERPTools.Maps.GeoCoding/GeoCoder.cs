@@ -11,7 +11,7 @@ namespace valmetra.Maps.GeoCoding
 {
     public class GeoCoder
     {
-        private const int MIN_WAIT_SECONDS = 1100;
+        private const int MIN_WAIT_MILLISECONDS = 1100;
 
         private static DateTime _lastQueryTime = DateTime.MinValue;
 
@@ -94,8 +94,8 @@ namespace valmetra.Maps.GeoCoding
         {
             var diff = DateTime.Now - _lastQueryTime;
             var milliseconds = Convert.ToInt64(Math.Round(diff.TotalMilliseconds, 0));
-            if (milliseconds >= 0 && milliseconds < MIN_WAIT_SECONDS)
-                Thread.Sleep(MIN_WAIT_SECONDS - Convert.ToInt32(milliseconds));
+            if (milliseconds >= 0 && milliseconds < MIN_WAIT_MILLISECONDS)
+                Thread.Sleep(MIN_WAIT_MILLISECONDS - Convert.ToInt32(milliseconds));
         }
     }
 }
